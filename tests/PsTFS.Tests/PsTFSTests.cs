@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Management.Automation;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PsTFS.Tests
+{
+    /// <summary>Types the user's commands into an in-process PowerShell that has imported the built PsTFS.dll,
+    /// against a temporary copy of the sample store (stubs/store).</summary>
+    public class PsTFSTests : IDisposable
+    {
+        private const string Url = "http://localhost:8080/tfs";
+        private const string Template = "MSF for Agile Software Development v5.0";
+        private static readonly string Repo = FindRepo(AppContext.BaseDirectory);
+        private readonly string _store = Path.Combine(Path.GetTempPath(), "pstfs-" + Guid.NewGuid().ToString("N"));
+        private readonly System.Management.Automation.PowerShell _ps = System.Management.Automation.PowerShell.Create();
+        private readonly List<string> _errors = new List<string>();
+
+        public PsTFSTests()
+        {
+            CopyFolder(Path.Combine(Repo, "stubs", "store"), _store);
+            Environment.SetEnvironmentVariable("TFS_STORE", _store);
+            string devenv = Path.Combine(Repo, "stubs", "devenv", "bin", "Debug", "net10.0");
+            if (!Environment.GetEnvironmentVariable("PATH").Contains(devenv))
+                Environment.SetEnvironmentVariable("PATH", devenv + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            Run("Import-Module '" + Path.Combine(Repo, "src", "bin", "Debug", "net48", "PsTFS.dll") + "'");
+            Assert.Empty(_errors);
+        }
+
+        public void Dispose()
+        {
+            Run("Remove-PSDrive tfs -ErrorAction SilentlyContinue");
+            _ps.Dispose();
+            Directory.Delete(_store, true);
+        }
+
+        private static string FindRepo(string folder)
+        {
+            return File.Exists(Path.Combine(folder, "PsTFS.slnx")) ? folder : FindRepo(Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar)));
+        }
+
+        private static void CopyFolder(string source, string target)
+        {
+            Directory.CreateDirectory(target);
+            foreach (string file in Directory.GetFiles(source))
+                File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
+            foreach (string folder in Directory.GetDirectories(source))
+                CopyFolder(folder, Path.Combine(target, Path.GetFileName(folder)));
+        }
+
+        /// <summary>Runs a script as a user types it; its output, joined by commas. Errors go to _errors.</summary>
+        private string Run(string script)
+        {
+            _ps.Commands.Clear();
+            _ps.Streams.Error.Clear();
+            _errors.Clear();
+            try
+            {
+                return string.Join(",", _ps.AddScript(script).Invoke());
+            }
+            catch (RuntimeException ex)
+            {
+                _errors.Add(ex.Message);
+                return string.Empty;
+            }
+            finally
+            {
+                _errors.AddRange(_ps.Streams.Error.Select(e => e.ToString()));
+            }
+        }
+
+        private void Mount(string root = Url)
+        {
+            Run("New-PSDrive -Name tfs -PSProvider TFSProvider -Root '" + root + "' | Out-Null");
+            Assert.Empty(_errors);
+        }
+
+        [Fact]
+        public void GetTFS_WritesTheServerWithItsUser()
+        {
+            Assert.Equal(Url + "," + Environment.UserName, Run("$s = Get-TFS " + Url + "; $s.Name; $s.AuthenticatedUserName"));
+            Assert.Equal("alice", Run("(Get-TFS " + Url + " alice secret).AuthenticatedUserName"));
+        }
+
+        [Fact]
+        public void NewPSDrive_ListsTheValidPaths_AndRemovePSDriveDisposesTheServer()
+        {
+            foreach (string root in new[] { Url, Url + "|Web" })
+            {
+                Mount(root);
+                Assert.Equal("WI,SC,TP", Run("(dir tfs:).Alias"));
+                Run("$tfs = (Get-PSDrive tfs).TFS; Remove-PSDrive tfs; Get-PSDrive tfs -ErrorAction SilentlyContinue; $tfs.Authenticate()");
+                Assert.Contains(_errors, e => e.Contains("disposed"));
+            }
+        }
+
+        [Fact]
+        public void NewPSDrive_OnAServerThatCannotBeReached_MountsNothing()
+        {
+            Directory.Delete(_store, true);
+            Directory.CreateDirectory(_store);
+            Assert.Equal(string.Empty, Run("New-PSDrive -Name tfs -PSProvider TFSProvider -Root " + Url + "; Get-PSDrive tfs -ErrorAction SilentlyContinue"));
+            Assert.Contains(_errors, e => e.Contains(Url));
+        }
+
+        [Fact]
+        public void GetLogTFS_KeepsTheMessagesOnlyWhileOn()
+        {
+            Assert.Contains("Get-TFS is end", Run("Get-LogTFS -OnLog $true | Out-Null; Get-TFS " + Url + " | Out-Null; Get-LogTFS -OnLog $true"));
+            Assert.Equal("True", Run("$before = (Get-LogTFS).Count; Get-TFS " + Url + " | Out-Null; (Get-LogTFS).Count -eq $before"));
+        }
+    }
+}
