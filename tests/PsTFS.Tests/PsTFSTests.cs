@@ -113,5 +113,62 @@ namespace PsTFS.Tests
             Assert.Contains("Get-TFS is end", Run("Get-LogTFS -OnLog $true | Out-Null; Get-TFS " + Url + " | Out-Null; Get-LogTFS -OnLog $true"));
             Assert.Equal("True", Run("$before = (Get-LogTFS).Count; Get-TFS " + Url + " | Out-Null; (Get-LogTFS).Count -eq $before"));
         }
+
+        [Fact]
+        public void Dir_ListsWorkItems_ByIdTypeAndState()
+        {
+            Mount();
+            Assert.Equal("Type,State,1,2,3,4,5", Run(@"$w = dir tfs:\WI; $w.Title[0..1]; $w.Id[2..6]"));
+            Assert.Equal("Add a search box", Run(@"(dir tfs:\WI\2).Title"));
+            Assert.Equal("Bug,Task", Run(@"(dir tfs:\WI\TYPE).Name"));
+            Assert.Equal("1,3,4", Run(@"(dir tfs:\WI\TYPE\Bug).Id"));
+            Assert.Equal("Active,Resolved,Closed,New", Run(@"dir tfs:\WI\STATE | % { $_ }"));
+            Assert.Equal("1,2,4", Run(@"(dir tfs:\WI\STATE\Active).Id"));
+        }
+
+        [Fact]
+        public void Dir_ScopedToAProject_ListsOnlyItsWorkItems()
+        {
+            Mount();
+            Assert.Equal("1,3", Run(@"(dir tfs:\TP\Web\WI\TYPE\Bug).Id"));
+        }
+
+        [Fact]
+        public void Dir_ListsSourceControlFolders()
+        {
+            Mount();
+            Assert.Equal("..,Intranet,Web", Run(@"(dir tfs:\SC).Name.Trim()"));
+            Assert.Equal("..:Folder,app:Folder,default.aspx:File", Run(@"dir tfs:\TP\Web\SC\src | % { $_ } | % { $_.Name.Trim() + ':' + $_.ItemType }"));
+        }
+
+        [Fact]
+        public void Dir_ListsTeamProjects()
+        {
+            Mount();
+            Assert.Equal("Web,Intranet", Run(@"(dir tfs:\TP).Name"));
+        }
+
+        [Fact]
+        public void Dir_ListsAProjectsBuilds()
+        {
+            Mount();
+            Assert.Equal("Web CI_20261201.1,Web CI_20261202.1,Web Nightly_20261202.1,Web CI_20261203.1", Run(@"(dir tfs:\TP\Web\BL).Number"));
+        }
+
+        [Fact]
+        public void Dir_FiltersBuildsByStatus()
+        {
+            Mount();
+            Assert.Equal("Failed,InProgress,NotStarted,PartiallySucceeded,Stopped,Succeeded", Run(@"dir tfs:\TP\Web\BL\STATUS | % { $_ }"));
+            Assert.Equal("Web CI_20261202.1", Run(@"(dir tfs:\TP\Web\BL\STATUS\Failed).Number"));
+        }
+
+        [Fact]
+        public void Dir_ListsAProjectsGroupsAndMembers()
+        {
+            Mount();
+            Assert.Equal("Contributors:alice bob,Readers:dave", Run(@"dir tfs:\TP\Web\MP | % { $_ } | % { $_.DisplayName + ':' + $_.Members.AccountName }"));
+            Assert.Equal("Alice Martin,Bob Durand", Run(@"(dir tfs:\TP\Web\MP\Contributors).DisplayName"));
+        }
     }
 }

@@ -63,7 +63,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
             TeamFoundationServer tfs = ((TFSDriveInfo)PSDriveInfo).TFS;
             WorkItemStore wis = PsService.WIS(tfs);
 
-            string workPath = path.Replace(((TFSDriveInfo)PSDriveInfo).Root.Replace("/","\\") + "\\", "");
+            string workPath = path.Replace("/", "\\").Replace(((TFSDriveInfo)PSDriveInfo).Root.Replace("/","\\") + "\\", "");
             string[] cmds = workPath.Split('\\');
             string com1 = cmds[0] != null ? cmds[0] : string.Empty;
             string com2 = cmds.Length > 1 ? cmds[1] : string.Empty;
@@ -394,7 +394,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
                 listPathValide.Add(wiPath);
                 listPathValide.Add(scPath);
 
-                string workPath = path.Replace(((TFSDriveInfo)PSDriveInfo).Root.Replace("/", "\\") + "\\", "");
+                string workPath = path.Replace("/", "\\").Replace(((TFSDriveInfo)PSDriveInfo).Root.Replace("/", "\\") + "\\", "");
                 string[] cmds = workPath.Split('\\');
                 string com1 = cmds[0] != null ? cmds[0] : string.Empty;
                 string com2 = cmds.Length > 1 ? cmds[1] : string.Empty;
