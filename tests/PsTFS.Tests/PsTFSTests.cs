@@ -170,5 +170,54 @@ namespace PsTFS.Tests
             Assert.Equal("Contributors:alice bob,Readers:dave", Run(@"dir tfs:\TP\Web\MP | % { $_ } | % { $_.DisplayName + ':' + $_.Members.AccountName }"));
             Assert.Equal("Alice Martin,Bob Durand", Run(@"(dir tfs:\TP\Web\MP\Contributors).DisplayName"));
         }
+        [Fact]
+        public void AddProject_CreatesANewOrBranchedProject()
+        {
+            Mount();
+            string logs = Path.Combine(_store, "logs");
+            Run("Add-Project -ProjectName Mobile -LogFolder '" + logs + "' -ProjectSiteTitle Mobile -ProjectSiteDescription 'Mobile apps' -SccCreateType New -ProcessTemplateName '" + Template + "'");
+            Assert.Empty(_errors);
+            Assert.Equal("Web,Intranet,Mobile", Run(@"(dir tfs:\TP).Name"));
+            Assert.Equal("Bug,Task", Run(@"(dir tfs:\TP\Mobile\WI\TYPE).Name"));
+            Assert.Equal("Contributors,Readers", Run(@"(dir tfs:\TP\Mobile\MP).DisplayName"));
+            Assert.Equal("..,Intranet,Mobile,Web", Run(@"(dir tfs:\SC).Name.Trim()"));
+            Assert.True(File.Exists(Path.Combine(logs, "Mobile.log")));
+
+            Run("Add-Project -ProjectName Tablet -LogFolder '" + logs + "' -ProjectSiteTitle Tablet -ProjectSiteDescription 'Tablet apps' -SccCreateType Branch -SccBranchFromPath '$/Web/src' -ProcessTemplateName '" + Template + "'");
+            Assert.Empty(_errors);
+            Assert.Equal("app,default.aspx", Run(@"(dir tfs:\TP\Tablet\SC).Name.Trim()"));
+        }
+
+        [Fact]
+        public void AddProject_WithAnUnknownTemplate_ReportsTheLogAndCreatesNothing()
+        {
+            Mount();
+            Run("Add-Project -ProjectName Mobile -LogFolder '" + Path.Combine(_store, "logs") + "' -ProjectSiteTitle Mobile -ProjectSiteDescription 'Mobile apps' -SccCreateType New -ProcessTemplateName Scrum");
+            Assert.Contains(_errors, e => e.Contains("The process template Scrum does not exist"));
+            Assert.Equal("Web,Intranet", Run(@"(dir tfs:\TP).Name"));
+        }
+
+        [Fact]
+        public void AddMemberProject_AddsAKnownUserToAKnownGroup()
+        {
+            Mount();
+            Run(@"dir tfs:\TP\Web\MP | Out-Null; Add-MemberProject -UserName carol -Roles Readers");
+            Assert.Empty(_errors);
+            Assert.Equal("dave,carol", Run(@"(dir tfs:\TP\Web\MP\Readers).AccountName"));
+            Run("Add-MemberProject -UserName zed -Roles Readers");
+            Assert.Contains(_errors, e => e.Contains("zed"));
+            Run("Add-MemberProject -UserName bob -Roles Nobody");
+            Assert.Contains(_errors, e => e.Contains("Nobody"));
+            Assert.Equal("Contributors:alice bob,Readers:dave carol", Run(@"dir tfs:\TP\Web\MP | % { $_ } | % { $_.DisplayName + ':' + $_.Members.AccountName }"));
+        }
+
+        [Fact]
+        public void RemoveProjectMember_RemovesTheUserFromTheGroup()
+        {
+            Mount();
+            Run(@"dir tfs:\TP\Web\MP | Out-Null; Remove-ProjectMember -UserName alice -Roles Contributors");
+            Assert.Empty(_errors);
+            Assert.Equal("bob", Run(@"(dir tfs:\TP\Web\MP\Contributors).AccountName"));
+        }
     }
 }

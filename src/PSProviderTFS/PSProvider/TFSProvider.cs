@@ -357,6 +357,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
             }
             startup.Authenticate();
             tfsdrive.TFS = startup;
+            s_TFSDriveInfo = tfsdrive;
             return tfsdrive;
         }
       
