@@ -219,5 +219,36 @@ namespace PsTFS.Tests
             Assert.Empty(_errors);
             Assert.Equal("bob", Run(@"(dir tfs:\TP\Web\MP\Contributors).AccountName"));
         }
+
+        [Fact]
+        public void AddWorkspace_MapsEachServerPathToItsLocalPath()
+        {
+            string folders = "$w.Name; $w.OwnerName; $w.Folders | % { $_.ServerItem + '>' + $_.LocalItem }";
+            Assert.Equal("ws1,alice,$/Web/src>/l/src,$/Web/docs>/l/docs", Run("$w = Add-Workspace (Get-TFS " + Url + ") ws1 alice '$/Web/src|$/Web/docs' '/l/src|/l/docs'; " + folders));
+            Assert.Equal("ws2,bob,$/Web/src|$/Web/docs>/l/src", Run("$w = Add-Workspace (Get-TFS " + Url + ") ws2 bob '$/Web/src|$/Web/docs' '/l/src'; " + folders));
+            Run("Add-Workspace (Get-TFS " + Url + ") ws3 bob -LocalPath /l/src");
+            Assert.NotEmpty(_errors);
+        }
+
+        [Fact]
+        public void GetLastVersion_GetsTheFilesOfTheServerPath()
+        {
+            foreach (string source in new[] { "$/Web/src", "Web/src" })
+            {
+                string target = Path.Combine(_store, "latest-" + source.Length);
+                string log = Run("Get-LogTFS -OnLog $true | Out-Null; Get-LastVersion (Get-TFS " + Url + ") '" + source + "' '" + target + "'; Get-LogTFS -OnLog $true");
+                Assert.Equal(new[] { "Login.cs", "default.aspx" }, Directory.GetFiles(target, "*", SearchOption.AllDirectories).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
+                Assert.Contains("Getting: " + Path.Combine(target, "app", "Login.cs"), log);
+            }
+        }
+
+        [Fact]
+        public void GetLastVersion_OfAServerPathThatDoesNotExist_GetsNothingAndLogsIt()
+        {
+            string target = Path.Combine(_store, "latest");
+            string log = Run("Get-LogTFS -OnLog $true | Out-Null; Get-LastVersion (Get-TFS " + Url + ") '$/Nowhere' '" + target + "'; Get-LogTFS -OnLog $true");
+            Assert.False(Directory.Exists(target));
+            Assert.Contains("Non-fatal failure: $/Nowhere", log);
+        }
     }
 }
