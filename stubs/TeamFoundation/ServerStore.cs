@@ -27,17 +27,21 @@ namespace Microsoft.TeamFoundation.Framework.Client
             get { return Path.Combine(Folder, "tree"); }
         }
 
+        private static string Data
+        {
+            get { return Path.Combine(Folder, "server.xml"); }
+        }
+
         public static XDocument Load(string url)
         {
-            string file = Path.Combine(Folder, "server.xml");
-            if (Folder == string.Empty || !File.Exists(file))
+            if (Folder == string.Empty || !File.Exists(Data))
                 throw new TeamFoundationServerException("Unable to connect to the Team Foundation Server " + url + ".");
-            return XDocument.Load(file);
+            return XDocument.Load(Data);
         }
 
         public static void Save(XDocument data)
         {
-            data.Save(Path.Combine(Folder, "server.xml"));
+            data.Save(Data);
         }
 
         public static XElement Project(XDocument data, string name)
