@@ -11,7 +11,7 @@ using Microsoft.TeamFoundation.HyperLinkService.Client;
 
 namespace Microsoft.TeamFoundation.Framework.Common
 {
-    public enum SearchFactor { AccountName }
+    public enum SearchFactor { Sid, AccountName }
 }
 
 namespace Microsoft.TeamFoundation.HyperLinkService.Client
@@ -42,7 +42,7 @@ namespace Microsoft.TeamFoundation.Server
         public string Uri { get; internal set; }
     }
 
-    /// <summary>A user (Sid is the account name) or a team project group (Sid "[Project]\Group").</summary>
+    /// <summary>A user (Sid from server.xml) or a team project group (Sid "[Project]\Group").</summary>
     public class Identity
     {
         public string Sid { get; internal set; }
@@ -105,9 +105,9 @@ namespace Microsoft.TeamFoundation.Server
         public Identity ReadIdentity(SearchFactor factor, string factorValue)
         {
             XElement user = ServerStore.Load(server.Name).Root.Elements("user")
-                .FirstOrDefault(u => factorValue.Equals((string)u.Attribute("account"), StringComparison.OrdinalIgnoreCase));
+                .FirstOrDefault(u => factorValue.Equals((string)u.Attribute(factor == SearchFactor.Sid ? "sid" : "account"), StringComparison.OrdinalIgnoreCase));
             if (user == null) return null;
-            return new Identity { Sid = (string)user.Attribute("account"), AccountName = (string)user.Attribute("account"), DisplayName = (string)user.Attribute("name"), Members = new string[0] };
+            return new Identity { Sid = (string)user.Attribute("sid"), AccountName = (string)user.Attribute("account"), DisplayName = (string)user.Attribute("name"), Members = new string[0] };
         }
 
         public void AddMemberToApplicationGroup(string groupSid, string identitySid)

@@ -48,7 +48,7 @@ namespace PowerShell.Host.PsTFS.CdmLet.PsObject
                 List<PsMember> lm = new List<PsMember>();
                 foreach (string sid in group.Members)
                 {
-                    Identity member = gss.ReadIdentity(SearchFactor.AccountName, sid);
+                    Identity member = gss.ReadIdentity(SearchFactor.Sid, sid);
                     lm.Add(new PsMember() { DisplayName = member.DisplayName, AccountName = member.AccountName });
                 }
                 lg.Add(new PsGroups() { DisplayName = group.DisplayName, Members = lm });
