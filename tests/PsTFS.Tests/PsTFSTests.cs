@@ -89,10 +89,11 @@ namespace PsTFS.Tests
         [Fact]
         public void NewPSDrive_ListsTheValidPaths_AndRemovePSDriveDisposesTheServer()
         {
-            foreach (string root in new[] { Url, Url + "|Web" })
+            foreach (string[] drive in new[] { new[] { Url, "WI,SC,TP" }, new[] { Url + "|Web", "WI,SC,MP,DC,BL" } })
             {
-                Mount(root);
-                Assert.Equal("WI,SC,TP", Run("(dir tfs:).Alias"));
+                Mount(drive[0]);
+                Assert.Equal(drive[1], Run("(dir tfs:).Alias"));
+                Assert.Equal("True,True,False", Run(@"Test-Path tfs:\WI; Test-Path tfs:\TP\Web; Test-Path tfs:\Foo"));
                 Run("$tfs = (Get-PSDrive tfs).TFS; Remove-PSDrive tfs; Get-PSDrive tfs -ErrorAction SilentlyContinue; $tfs.Authenticate()");
                 Assert.Contains(_errors, e => e.Contains("disposed"));
             }
@@ -131,6 +132,9 @@ namespace PsTFS.Tests
         {
             Mount();
             Assert.Equal("1,3", Run(@"(dir tfs:\TP\Web\WI\TYPE\Bug).Id"));
+            Run("Remove-PSDrive tfs");
+            Mount(Url + "|Web");
+            Assert.Equal("1,3", Run(@"(dir tfs:\WI\TYPE\Bug).Id"));
         }
 
         [Fact]
@@ -139,6 +143,10 @@ namespace PsTFS.Tests
             Mount();
             Assert.Equal("..,Intranet,Web", Run(@"(dir tfs:\SC).Name.Trim()"));
             Assert.Equal("..:Folder,app:Folder,default.aspx:File", Run(@"dir tfs:\TP\Web\SC\src | % { $_ } | % { $_.Name.Trim() + ':' + $_.ItemType }"));
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(_store, "tree", "Web", "scripts")).FullName, "build.ps1"), "");
+            Assert.Equal("..,build.ps1", Run(@"(dir tfs:\TP\Web\SC\scripts).Name.Trim()"));
+            Run(@"Remove-Item tfs:\TP\Web\SC\src");
+            Assert.Contains(_errors, e => e.Contains("prompts the user"));  // src has children: Remove-Item asks first
         }
 
         [Fact]
@@ -201,7 +209,7 @@ namespace PsTFS.Tests
         public void AddMemberProject_AddsAKnownUserToAKnownGroup()
         {
             Mount();
-            Run(@"dir tfs:\TP\Web\MP | Out-Null; Add-MemberProject -UserName carol -Roles Readers");
+            Run(@"dir tfs:\TP\Web\MP | Out-Null; Test-Path 'TFSProvider::' | Out-Null; Add-MemberProject -UserName carol -Roles Readers");
             Assert.Empty(_errors);
             Assert.Equal("dave,carol", Run(@"(dir tfs:\TP\Web\MP\Readers).AccountName"));
             Run("Add-MemberProject -UserName zed -Roles Readers");

@@ -43,9 +43,9 @@ namespace PowerShell.Host.PsTFS.CdmLet
 
         protected override bool ItemExists(string path)
         { 
+            if (String.IsNullOrEmpty(path)) return false;
             s_TFSDriveInfo = (TFSDriveInfo)PSDriveInfo;
             s_root = GetPathTFS(path);
-            if (String.IsNullOrEmpty(path)) return false;
             return IsPathValide(path);
         }
 
@@ -284,7 +284,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
             if ((path.IndexOf("SourceControl", StringComparison.OrdinalIgnoreCase) != -1)
                 || path.IndexOf("SC", StringComparison.OrdinalIgnoreCase) != -1)
             {
-                Item[] listItem = PsMethode.GetElementsByPath(path, RecursionType.OneLevel, ((TFSDriveInfo)PSDriveInfo).TFS);
+                Item[] listItem = PsMethode.GetElementsByPath(GetPathTFS(path), RecursionType.OneLevel, ((TFSDriveInfo)PSDriveInfo).TFS);
                 return listItem.Length > 0;
             }
             return false;
@@ -378,15 +378,17 @@ namespace PowerShell.Host.PsTFS.CdmLet
             
             string path = string.Empty;
             string s_path = s_TFSDriveInfo.ProjectName != string.Empty ? s_TFSDriveInfo.ProjectName + "/" : string.Empty;
-            if (folder.ToUpper().LastIndexOf("SOURCECONTROL") != -1)
-                path = "$/" + s_path + folder.Substring(folder.ToUpper().LastIndexOf("SOURCECONTROL") + 13).Replace("\\", "/");
+            folder = "/" + folder.Replace("\\", "/") + "/";
+            if (folder.ToUpper().LastIndexOf("/SOURCECONTROL/") != -1)
+                path = "$/" + s_path + folder.Substring(folder.ToUpper().LastIndexOf("/SOURCECONTROL/") + 14).TrimEnd('/');
             else
-                path = "$/" + s_path + folder.Substring(folder.ToUpper().LastIndexOf("SC") + 2).Replace("\\", "/");
+                path = "$/" + s_path + folder.Substring(folder.ToUpper().LastIndexOf("/SC/") + 3).TrimEnd('/');
             return path;
         }
 
         private bool IsPathValide(string path)
         {
+            string workPath = path.Replace("/", "\\").Replace(((TFSDriveInfo)PSDriveInfo).Root.Replace("/", "\\") + "\\", "");
             if (listPathValide == null)
             {
                 listPathValide = new List<StructureBase>();
@@ -395,7 +397,6 @@ namespace PowerShell.Host.PsTFS.CdmLet
                 listPathValide.Add(wiPath);
                 listPathValide.Add(scPath);
 
-                string workPath = path.Replace("/", "\\").Replace(((TFSDriveInfo)PSDriveInfo).Root.Replace("/", "\\") + "\\", "");
                 string[] cmds = workPath.Split('\\');
                 string com1 = cmds[0] != null ? cmds[0] : string.Empty;
                 string com2 = cmds.Length > 1 ? cmds[1] : string.Empty;
@@ -407,7 +408,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
                 }
                 else
                 {
-                    s_TFSDriveInfo.ProjectName = string.Empty;
+                    s_TFSDriveInfo.ProjectName = PSDriveInfo.Root.IndexOf("|") != -1 ? PSDriveInfo.Root.Split('|')[1] : string.Empty;
                 }
 
                 if (!String.IsNullOrEmpty(s_TFSDriveInfo.ProjectName))
@@ -430,17 +431,19 @@ namespace PowerShell.Host.PsTFS.CdmLet
             bool retour = false;
             foreach (StructureBase sb in listPathValide)
             {
-                if (path.IndexOf(sb.Alias, StringComparison.OrdinalIgnoreCase) != -1)
+                if (workPath.IndexOf(sb.Alias, StringComparison.OrdinalIgnoreCase) != -1)
                     return true;
-                if (path.IndexOf(sb.Element, StringComparison.OrdinalIgnoreCase) != -1)
+                if (workPath.IndexOf(sb.Element, StringComparison.OrdinalIgnoreCase) != -1)
                     return true;
 
             }
 
-            StructureBase serverPath = new StructureBase() { Alias = "", Element = ((TFSDriveInfo)PSDriveInfo).TFS.Name };
-            if (path.IndexOf(serverPath.Alias, StringComparison.OrdinalIgnoreCase) != -1)
+            StructureBase serverPath = new StructureBase() { Alias = "", Element = ((TFSDriveInfo)PSDriveInfo).Root };
+            if (workPath.Equals(serverPath.Alias, StringComparison.OrdinalIgnoreCase))
                 return true;
-            else if (path.IndexOf(serverPath.Element, StringComparison.OrdinalIgnoreCase) != -1)
+            else if (path.TrimEnd('/', '\\').Equals(serverPath.Element, StringComparison.OrdinalIgnoreCase))
+                return true;
+            else if (workPath.IndexOf("TP", StringComparison.OrdinalIgnoreCase) != -1 || workPath.IndexOf("TEAMPROJECT", StringComparison.OrdinalIgnoreCase) != -1)
                 return true;
             
             return retour;
