@@ -30,7 +30,7 @@ namespace PowerShell.Host.PsTFS.CdmLet.PsObject
 
         public static List<Ps2FilesDiff> Diff(string source, string target, TeamFoundationServer tfs, VersionSpec vsSource, VersionSpec vsTarget, VersionControlServer vcs, bool Information)
         {
-            retour.Clear();
+            retour = new List<Ps2FilesDiff>();
             if (workspace == null) { workspace = vcs.CreateWorkspace(Guid.NewGuid().ToString(), vcs.AuthenticatedUser); }
             try
             {
@@ -40,7 +40,7 @@ namespace PowerShell.Host.PsTFS.CdmLet.PsObject
             {
                 Console.Error.WriteLine(tfe.Message);
                 PsLog.AddLog(null, tfe.ToString());
-                Environment.Exit(1);
+                throw;
             }
 
             if (workspace != null)
