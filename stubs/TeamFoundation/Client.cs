@@ -25,19 +25,10 @@ namespace Microsoft.TeamFoundation.Client
         }
     }
 
-    public abstract class TeamFoundationServerBase : IDisposable
-    {
-        protected bool disposed;
-
-        public void Dispose()
-        {
-            disposed = true;
-        }
-    }
-
-    public class TeamFoundationServer : TeamFoundationServerBase
+    public class TeamFoundationServer : IDisposable
     {
         private readonly ICredentials credentials;
+        private bool disposed;
 
         public TeamFoundationServer(string url, ICredentials credentials)
         {
@@ -66,6 +57,11 @@ namespace Microsoft.TeamFoundation.Client
         {
             if (disposed) throw new ObjectDisposedException(Name);
             ServerStore.Load(Name);
+        }
+
+        public void Dispose()
+        {
+            disposed = true;
         }
 
         public object GetService(Type serviceType)

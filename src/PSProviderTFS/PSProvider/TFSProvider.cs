@@ -63,7 +63,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
             TeamFoundationServer tfs = ((TFSDriveInfo)PSDriveInfo).TFS;
             WorkItemStore wis = PsService.WIS(tfs);
 
-            string workPath = path.Replace("/", "\\").Replace(((TFSDriveInfo)PSDriveInfo).Root.Replace("/","\\") + "\\", "");
+            string workPath = path.Replace("/", "\\").Replace(PSDriveInfo.Root.Replace("/","\\") + "\\", "");
             string[] cmds = workPath.Split('\\');
             string com1 = cmds[0] != null ? cmds[0] : string.Empty;
             string com2 = cmds.Length > 1 ? cmds[1] : string.Empty;
@@ -99,15 +99,15 @@ namespace PowerShell.Host.PsTFS.CdmLet
                             Dictionary<string, object> queryParams = new Dictionary<string, object>();
                             queryParams.Add("project", s_TFSDriveInfo.ProjectName);
                             queryParams.Add("type", com3);
-                            string qeuryPj = s_TFSDriveInfo.ProjectName != string.Empty ? " where [System.TeamProject] = @project" : string.Empty;
-                            qeuryPj = qeuryPj != string.Empty ? qeuryPj + " AND [System.WorkitemType] = @type" : " where [System.WorkitemType] = @type";
-                            WorkItemCollection wiCollec = wis.Query("Select [System.ID] from WorkItem " + qeuryPj, queryParams);
+                            string queryPj = s_TFSDriveInfo.ProjectName != string.Empty ? " where [System.TeamProject] = @project" : string.Empty;
+                            queryPj = queryPj != string.Empty ? queryPj + " AND [System.WorkitemType] = @type" : " where [System.WorkitemType] = @type";
+                            WorkItemCollection wiCollec = wis.Query("Select [System.ID] from WorkItem " + queryPj, queryParams);
                             List<StructureWorkitem> listWI = ConvertItemsToWI(wiCollec,false);
                             WriteItemObject(listWI, path, true);
                         }
                         else
                         {
-                            List<StructureWorkitemType> listWIType = new System.Collections.Generic.List<StructureWorkitemType>();
+                            List<StructureWorkitemType> listWIType = new List<StructureWorkitemType>();
                             VersionControlServer vc = PsService.VCS(tfs);
                             if (s_TFSDriveInfo.ProjectName == string.Empty)
                             {
@@ -118,7 +118,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
                                     WorkItemTypeCollection workitTypeCollection = projet.WorkItemTypes;
                                     foreach (WorkItemType wit in workitTypeCollection)
                                     {
-                                        if (listWIType.Where(u => u.Name == wit.Name).Select(u => u).ToList().Count == 0)
+                                        if (listWIType.Where(u => u.Name == wit.Name).ToList().Count == 0)
                                         {
                                             StructureWorkitemType structWIT = new StructureWorkitemType()
                                             {
@@ -149,15 +149,15 @@ namespace PowerShell.Host.PsTFS.CdmLet
                             Dictionary<string, object> queryParams = new Dictionary<string, object>();
                             queryParams.Add("project", s_TFSDriveInfo.ProjectName);
                             queryParams.Add("state", com3);
-                            string qeuryPj = s_TFSDriveInfo.ProjectName != string.Empty ? " where [System.TeamProject] = @project" : string.Empty;
-                            qeuryPj = qeuryPj != string.Empty ? qeuryPj + " AND [System.State] = @state" : " where [System.State] = @state";
-                            WorkItemCollection wiCollec = wis.Query("Select [System.ID] from WorkItem " + qeuryPj, queryParams);
+                            string queryPj = s_TFSDriveInfo.ProjectName != string.Empty ? " where [System.TeamProject] = @project" : string.Empty;
+                            queryPj = queryPj != string.Empty ? queryPj + " AND [System.State] = @state" : " where [System.State] = @state";
+                            WorkItemCollection wiCollec = wis.Query("Select [System.ID] from WorkItem " + queryPj, queryParams);
                             List<StructureWorkitem> listWI = ConvertItemsToWI(wiCollec,false);
                             WriteItemObject(listWI, path, true);
                         }
                         else
                         {
-                            List<string> listState = new System.Collections.Generic.List<string>();
+                            List<string> listState = new List<string>();
                             VersionControlServer vc = PsService.VCS(tfs);
                             if (s_TFSDriveInfo.ProjectName == string.Empty)
                             {
@@ -255,8 +255,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
             }
             else if ("MEMBERSPROJECT".Equals(com1, StringComparison.OrdinalIgnoreCase) || "MP".Equals(com1, StringComparison.OrdinalIgnoreCase))
             {
-                List<PsGroups> lg = new List<PsGroups>();
-                lg = PsMethode.GetMembersProject(tfs, s_TFSDriveInfo.ProjectName);
+                List<PsGroups> lg = PsMethode.GetMembersProject(tfs, s_TFSDriveInfo.ProjectName);
                 if (!String.IsNullOrEmpty(com2))
                 {
                     List<PsMember> lm = GetMembers(lg, com2);
@@ -294,7 +293,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
         {
         }
 
-        protected override System.Management.Automation.PSDriveInfo RemoveDrive(System.Management.Automation.PSDriveInfo drive )
+        protected override PSDriveInfo RemoveDrive(PSDriveInfo drive )
         {
             if (drive == null) {
                 WriteError(new ErrorRecord(
@@ -311,7 +310,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
             {
                 return null;
             }
-            ((TeamFoundationServerBase)tfsdrive.TFS).Dispose();
+            tfsdrive.TFS.Dispose();
 
             return tfsdrive;
         }
@@ -342,21 +341,21 @@ namespace PowerShell.Host.PsTFS.CdmLet
             }
 
             TFSDriveInfo tfsdrive = new TFSDriveInfo(drive);
-            TeamFoundationServer startup = null;
+            TeamFoundationServer tfs = null;
             if (drive.Root.IndexOf("|") != -1)
             {
                 string[] args = drive.Root.Split('|');
                 if (args.Length != 2) return null;
-                startup = new TeamFoundationServer(args[0], new UICredentialsProvider());
+                tfs = new TeamFoundationServer(args[0], new UICredentialsProvider());
                 tfsdrive.ProjectName = args[1];
             }
             else
             {
-                startup = new TeamFoundationServer(drive.Root, new UICredentialsProvider());
+                tfs = new TeamFoundationServer(drive.Root, new UICredentialsProvider());
                 tfsdrive.ProjectName = string.Empty;
             }
-            startup.Authenticate();
-            tfsdrive.TFS = startup;
+            tfs.Authenticate();
+            tfsdrive.TFS = tfs;
             s_TFSDriveInfo = tfsdrive;
             return tfsdrive;
         }
@@ -377,18 +376,18 @@ namespace PowerShell.Host.PsTFS.CdmLet
         {
             
             string path = string.Empty;
-            string s_path = s_TFSDriveInfo.ProjectName != string.Empty ? s_TFSDriveInfo.ProjectName + "/" : string.Empty;
+            string projectFolder = s_TFSDriveInfo.ProjectName != string.Empty ? s_TFSDriveInfo.ProjectName + "/" : string.Empty;
             folder = "/" + folder.Replace("\\", "/") + "/";
             if (folder.ToUpper().LastIndexOf("/SOURCECONTROL/") != -1)
-                path = "$/" + s_path + folder.Substring(folder.ToUpper().LastIndexOf("/SOURCECONTROL/") + 14).TrimEnd('/');
+                path = "$/" + projectFolder + folder.Substring(folder.ToUpper().LastIndexOf("/SOURCECONTROL/") + 14).TrimEnd('/');
             else
-                path = "$/" + s_path + folder.Substring(folder.ToUpper().LastIndexOf("/SC/") + 3).TrimEnd('/');
+                path = "$/" + projectFolder + folder.Substring(folder.ToUpper().LastIndexOf("/SC/") + 3).TrimEnd('/');
             return path;
         }
 
         private bool IsPathValide(string path)
         {
-            string workPath = path.Replace("/", "\\").Replace(((TFSDriveInfo)PSDriveInfo).Root.Replace("/", "\\") + "\\", "");
+            string workPath = path.Replace("/", "\\").Replace(PSDriveInfo.Root.Replace("/", "\\") + "\\", "");
             if (listPathValide == null)
             {
                 listPathValide = new List<StructureBase>();
@@ -428,7 +427,6 @@ namespace PowerShell.Host.PsTFS.CdmLet
                 }
             }
 
-            bool retour = false;
             foreach (StructureBase sb in listPathValide)
             {
                 if (workPath.IndexOf(sb.Alias, StringComparison.OrdinalIgnoreCase) != -1)
@@ -438,15 +436,15 @@ namespace PowerShell.Host.PsTFS.CdmLet
 
             }
 
-            StructureBase serverPath = new StructureBase() { Alias = "", Element = ((TFSDriveInfo)PSDriveInfo).Root };
+            StructureBase serverPath = new StructureBase() { Alias = "", Element = PSDriveInfo.Root };
             if (workPath.Equals(serverPath.Alias, StringComparison.OrdinalIgnoreCase))
                 return true;
             else if (path.TrimEnd('/', '\\').Equals(serverPath.Element, StringComparison.OrdinalIgnoreCase))
                 return true;
             else if (workPath.IndexOf("TP", StringComparison.OrdinalIgnoreCase) != -1 || workPath.IndexOf("TEAMPROJECT", StringComparison.OrdinalIgnoreCase) != -1)
                 return true;
-            
-            return retour;
+
+            return false;
         }
 
         private List<StructureBuild> ConvertItemsToBuild(IBuildDetail[] listBuild)
@@ -503,25 +501,25 @@ namespace PowerShell.Host.PsTFS.CdmLet
             form.Dispose();
         }
 
-        private List<PsMember> GetMembers(List<PsGroups> lg, string com2)
+        private List<PsMember> GetMembers(List<PsGroups> lg, string groupName)
         {
             List<PsMember> lm = new List<PsMember>();
             foreach (PsGroups group in lg)
             {
-                if (group.DisplayName.Equals(com2, StringComparison.OrdinalIgnoreCase))
+                if (group.DisplayName.Equals(groupName, StringComparison.OrdinalIgnoreCase))
                     return group.Members;
             }
             return lm;
         }
 
-        private bool IsProjectValide(string com1)
+        private bool IsProjectValide(string projectName)
         {
             TeamFoundationServer tfs = ((TFSDriveInfo)PSDriveInfo).TFS;
             WorkItemStore wis = PsService.WIS(tfs);
             ProjectCollection projectCollection = wis.Projects;
 
             foreach (Project projet in projectCollection)
-                if (projet.Name.Equals(com1, StringComparison.OrdinalIgnoreCase))
+                if (projet.Name.Equals(projectName, StringComparison.OrdinalIgnoreCase))
                     return true;
             return false;
         }
