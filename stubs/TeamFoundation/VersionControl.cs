@@ -43,8 +43,6 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
 
     public enum WorkItemCheckinAction { }
 
-    public class Change { }
-
     public class Item
     {
         internal Item(string serverItem, ItemType itemType)

@@ -38,7 +38,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
         public string LogFolder
         {
             get { return _logFolder; }
-            set { _logFolder = value; ;}
+            set { _logFolder = value; }
         }
 
         private string _projectSiteTitle;
@@ -47,7 +47,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
         public string ProjectSiteTitle
         {
             get { return _projectSiteTitle; }
-            set { _projectSiteTitle = value; ;}
+            set { _projectSiteTitle = value; }
         }
 
 
@@ -58,7 +58,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
         public string ProjectSiteDescription
         {
             get { return _projectSiteDescription; }
-            set { _projectSiteDescription = value; ;}
+            set { _projectSiteDescription = value; }
         }
 
         private string _sccCreateType;
@@ -68,7 +68,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
         public string SccCreateType
         {
             get { return _sccCreateType; }
-            set { _sccCreateType = value; ;}
+            set { _sccCreateType = value; }
         }        
 
         private string _sccBranchFromPath;
@@ -78,7 +78,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
         public string SccBranchFromPath
         {
             get { return _sccBranchFromPath; }
-            set { _sccBranchFromPath = value; ;}
+            set { _sccBranchFromPath = value; }
         }
 
         private string _processTemplateName;
@@ -87,7 +87,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
         public string ProcessTemplateName
         {
             get { return _processTemplateName; }
-            set { _processTemplateName = value; ;}
+            set { _processTemplateName = value; }
         }    
 
         
@@ -105,8 +105,8 @@ namespace PowerShell.Host.PsTFS.CdmLet
             {
 
                 if (TFS == null) { WriteError(new ErrorRecord(new ArgumentException("No server TFS!!!"), "PsTFS", ErrorCategory.ObjectNotFound, TFS)); }
-                var ics = PowerShell.Host.PsTFS.CdmLet.PsObject.PsService.ICSS(TFS);
-                PowerShell.Host.PsTFS.CdmLet.PsObject.PsMethode.CreateProject(TFS.Name, LogFolder, ProjectName, ProjectSiteTitle, ProjectSiteDescription, SccCreateType, SccBranchFromPath, ProcessTemplateName);
+                PsService.ICSS(TFS);
+                PsMethode.CreateProject(TFS.Name, LogFolder, ProjectName, ProjectSiteTitle, ProjectSiteDescription, SccCreateType, SccBranchFromPath, ProcessTemplateName);
             }
             catch (Exception ex)
             {

@@ -77,8 +77,6 @@ namespace PowerShell.Host.PsTFS.CdmLet
                 return;
             }
 
-            List<PsGroups> projectAdministrators = new List<PsGroups>();
-
             VersionControlServer vcs = PsService.VCS(TFS);
             IGroupSecurityService gss = PsService.IGSS(TFS);
 
@@ -149,16 +147,13 @@ namespace PowerShell.Host.PsTFS.CdmLet
 
         protected override void ProcessRecord()
         {
-            List<Change> last = new List<Change>();
             try
             {
                 VersionControlServer vcs = PsService.VCS(TFS);
                 if (Source == null)
                     Source = string.Empty;
 
-                if (Source.Contains('$'))
-                    Source = Source;
-                else
+                if (!Source.Contains('$'))
                     Source = "$/" + Source;
 
                 PsMethode.GetLastVersion(Path, Source, TFS);
@@ -242,9 +237,6 @@ namespace PowerShell.Host.PsTFS.CdmLet
                 WriteError(new ErrorRecord(new ArgumentException("No server ProjectName!!!"), "PsTFS", ErrorCategory.ObjectNotFound, TFS));
                 return;
             }
-
-            List<PsGroups> projectAdministrators = new List<PsGroups>();
-
 
             VersionControlServer vcs = PsService.VCS(TFS);
             IGroupSecurityService gss = PsService.IGSS(TFS);

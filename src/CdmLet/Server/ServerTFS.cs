@@ -22,7 +22,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
                 TeamFoundationServer tfs = null;
                 if (this.Login != null && this.Password != null)
                 {
-                    System.Net.NetworkCredential cred = new NetworkCredential(this.Login, this.Password);
+                    NetworkCredential cred = new NetworkCredential(this.Login, this.Password);
                     tfs = new TeamFoundationServer(this.url, cred);
                 }
                 else
