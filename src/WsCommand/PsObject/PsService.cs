@@ -151,7 +151,7 @@ namespace PowerShell.Host.PsTFS.CdmLet.PsObject
 
         internal static void wis_ImportEventHandler(object sender, ImportEventArgs e)
         {
-            PsLog.AddLog(e, ((WorkItemStore)sender).ToString() + " : " + e.Message);
+            PsLog.AddLog(e, sender.ToString() + " : " + e.Message);
         }
 
         static void wis_MetadataChanging(object sender, MetadataEventArgs e)
@@ -170,8 +170,7 @@ namespace PowerShell.Host.PsTFS.CdmLet.PsObject
         #region IBS member
         public static IBuildServer IBS(TeamFoundationServer Tfs)
         {
-            IBuildServer ibsrv = (IBuildServer)Tfs.GetService(typeof(IBuildServer));
-            return ibsrv;
+            return (IBuildServer)Tfs.GetService(typeof(IBuildServer));
         }
         #endregion
     }
