@@ -67,18 +67,18 @@ namespace PowerShell.Host.PsTFS.CdmLet.PsObject
             ItemSet dstVersion = workspace.VersionControlServer.GetItems(target, version2, RecursionType.Full);
             Item[] srcItems = srcVersion.Items;
             Item[] dstItems = dstVersion.Items;
-            List<PsFileDiff> CHss = CreateList(srcItems, source);
-            List<PsFileDiff> CHss2 = CreateList(dstItems, target);              
+            List<PsFileDiff> sourceFiles = CreateList(srcItems, source);
+            List<PsFileDiff> targetFiles = CreateList(dstItems, target);              
             string extension;
             IEnumerable<PsFileDiff> results;
 
-            foreach (var dfd in CHss)
+            foreach (var dfd in sourceFiles)
             {
                 if (dfd.Name != null)
                 {
                     extension = System.IO.Path.GetExtension(dfd.Name);
 
-                    results = from s in CHss2
+                    results = from s in targetFiles
                               where s.Name == dfd.Name
                               && s.Folder == dfd.Folder
                               select s;
@@ -87,10 +87,10 @@ namespace PowerShell.Host.PsTFS.CdmLet.PsObject
                     {
                         if (IsExtensionValide(extension))
                         {
-                            string temp1 = dfd.Download();
-                            string temp2 = results.First().Download();
+                            dfd.Download();
+                            results.First().Download();
 
-                            retour.Add(Comprare(dfd, results.First(),Information));
+                            retour.Add(Compare(dfd, results.First(),Information));
 
                             results.First().Dispose();
                         
@@ -107,11 +107,11 @@ namespace PowerShell.Host.PsTFS.CdmLet.PsObject
                 }
             }
 
-            foreach (var dfd in CHss2)
+            foreach (var dfd in targetFiles)
             {
                 if (dfd.Name != null)
                 {
-                    results = from s in CHss
+                    results = from s in sourceFiles
                               where s.Name == dfd.Name
                               && s.Folder == dfd.Folder
                               select s;
@@ -172,7 +172,7 @@ namespace PowerShell.Host.PsTFS.CdmLet.PsObject
             return lpfd;
         }
 
-        private static Ps2FilesDiff Comprare(PsFileDiff source, PsFileDiff target, bool Information)
+        private static Ps2FilesDiff Compare(PsFileDiff source, PsFileDiff target, bool Information)
         {
 
             Ps2FilesDiff p2f = new Ps2FilesDiff();
@@ -192,9 +192,9 @@ namespace PowerShell.Host.PsTFS.CdmLet.PsObject
                 DifferenceEngine.DiffEngineLevel DiffLevel = DifferenceEngine.DiffEngineLevel.SlowPerfect;
 
                 // setup and run the diff process
-                DifferenceEngine.DiffEngine OzDiff = new DifferenceEngine.DiffEngine();
-                TimeDiff = OzDiff.ProcessDiff(OriginalDiff, MyDiff, DiffLevel);
-                var DiffReport = OzDiff.DiffReport();
+                DifferenceEngine.DiffEngine diffEngine = new DifferenceEngine.DiffEngine();
+                TimeDiff = diffEngine.ProcessDiff(OriginalDiff, MyDiff, DiffLevel);
+                var DiffReport = diffEngine.DiffReport();
                 for (int l = 0; l < DiffReport.Count; l++)
                 {
                     var diffItem = DiffReport[l] as DifferenceEngine.DiffResultSpan;

@@ -6,7 +6,7 @@ using Microsoft.TeamFoundation.VersionControl.Client;
 using Microsoft.TeamFoundation.Server;
 using Microsoft.TeamFoundation.Client;
   
-    namespace PowerShell.Host.PsTFS.CdmLet.PsObject
+namespace PowerShell.Host.PsTFS.CdmLet.PsObject
 {
     public class PsPendingStatus
     {
