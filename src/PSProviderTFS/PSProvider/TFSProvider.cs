@@ -32,7 +32,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
 
         public TFSProvider() : base () { }
 
-        #region Overides cmdslet
+        #region Overrides cmdlet
 
         protected override void SetItem(
         string path, object values)
