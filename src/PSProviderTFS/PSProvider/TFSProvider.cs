@@ -63,7 +63,7 @@ namespace PowerShell.Host.PsTFS.CdmLet
             TeamFoundationServer tfs = ((TFSDriveInfo)PSDriveInfo).TFS;
             WorkItemStore wis = PsService.WIS(tfs);
 
-            string workPath = path.Replace("/", "\\").Replace(PSDriveInfo.Root.Replace("/","\\") + "\\", "");
+            string workPath = GetWorkPath(path);
             string[] cmds = workPath.Split('\\');
             string com1 = cmds[0] != null ? cmds[0] : string.Empty;
             string com2 = cmds.Length > 1 ? cmds[1] : string.Empty;
@@ -385,9 +385,15 @@ namespace PowerShell.Host.PsTFS.CdmLet
             return path;
         }
 
+        /// <summary>The path below the drive root, with '\' between its parts.</summary>
+        private string GetWorkPath(string path)
+        {
+            return path.Replace("/", "\\").Replace(PSDriveInfo.Root.Replace("/", "\\") + "\\", "");
+        }
+
         private bool IsPathValide(string path)
         {
-            string workPath = path.Replace("/", "\\").Replace(PSDriveInfo.Root.Replace("/", "\\") + "\\", "");
+            string workPath = GetWorkPath(path);
             if (listPathValide == null)
             {
                 listPathValide = new List<StructureBase>();
